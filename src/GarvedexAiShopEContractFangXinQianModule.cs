@@ -25,6 +25,7 @@ public class GarvedexAiShopEContractFangXinQianModule : AbpModule
         context.Services.AddTransient<FangXinQianSignatureHelper>();
         context.Services.AddTransient<FangXinQianTokenManager>();
         context.Services.AddTransient<FangXinQianApiClient>();
+        context.Services.AddTransient<IFangXinQianApiClientFactory, FangXinQianApiClientFactory>();
         context.Services.AddTransient<FangXinQianCallbackProcessor>();
         context.Services.AddTransient<IEContractProvider, FangXinQianProvider>();
         context.Services.AddTransient<IAuthProvider, FangXinQianAuthProvider>();

@@ -44,9 +44,9 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
             _logger.LogDebug("FXQ personal auth: type={Type}, name={Name}, outTradeNo={TradeNo}",
                 input.AuthType, input.Name, input.OutTradeNo);
 
-            // Each personal auth type builds its own request shape; PassportNew and any other type
-            // fall through to the three-element identity request, while the path switch below
-            // sends PassportNew to the passport endpoint.
+            // Each personal auth type builds its own request shape; PassportNew carries the pass
+            // number in IdCardNo, and any other type falls through to the three-element identity
+            // request.
             object request = input.AuthType switch
             {
                 PersonalAuthType.Identity2 => new AuthIdentity2Req
@@ -67,6 +67,10 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
                 {
                     Name = input.Name, IdNo = input.IdCardNo, BankCardNo = input.BankCardNo,
                     Mobile = input.Mobile, OutTradeNo = input.OutTradeNo,
+                },
+                PersonalAuthType.PassportNew => new AuthPassport2Req
+                {
+                    Name = input.Name, PassportNo = input.IdCardNo, OutTradeNo = input.OutTradeNo,
                 },
                 _ => new AuthIdentity3Req
                 {

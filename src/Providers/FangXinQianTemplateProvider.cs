@@ -63,13 +63,13 @@ public class FangXinQianTemplateProvider : ITemplateProvider, ITransientDependen
         // 按 MetaType 选择上传接口与请求参数
         string endpoint;
         object payload;
-        // MetaType picks the upload endpoint. 2 uploads a docx and 3 converts an image to PDF from
-        // the Base64 content. Any other value, including 1 or an unknown type, goes to the PDF
-        // endpoint.
+        // MetaType picks the upload endpoint, and each sends the Base64 content. 2 uploads a docx
+        // and 3 converts an image to PDF. Any other value, including 1 or an unknown type, goes to
+        // the PDF endpoint.
         if (input.MetaType == 2)
         {
             endpoint = "/template/v1/docx";
-            payload = new AuxiliaryTemplateDocxReq { FileUrl = string.Empty };
+            payload = new AuxiliaryTemplateDocxReq { Base64 = base64 };
         }
         else if (input.MetaType == 3)
         {
@@ -79,7 +79,7 @@ public class FangXinQianTemplateProvider : ITemplateProvider, ITransientDependen
         else
         {
             endpoint = "/template/v1/pdf";
-            payload = new AuxiliaryTemplatePdfReq { FileUrl = string.Empty };
+            payload = new AuxiliaryTemplatePdfReq { Base64 = base64 };
         }
 
         string? templateId;

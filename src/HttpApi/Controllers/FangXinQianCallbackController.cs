@@ -54,7 +54,7 @@ public class FangXinQianCallbackController : ControllerBase
         }
 
         // 收集请求头
-        var headers = new Dictionary<string, string>();
+        var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         foreach (var header in Request.Headers)
         {
             headers[header.Key] = header.Value.ToString();

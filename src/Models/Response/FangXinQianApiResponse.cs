@@ -21,6 +21,18 @@ public class FangXinQianApiResponse<TData>
     public string Message { get; set; } = string.Empty;
 
     /// <summary>
+    /// 错误描述（失败时返回）
+    /// </summary>
+    [JsonPropertyName("msg")]
+    public string? Msg { get; set; }
+
+    /// <summary>
+    /// 请求ID（用于问题追踪）
+    /// </summary>
+    [JsonPropertyName("requestId")]
+    public string? RequestId { get; set; }
+
+    /// <summary>
     /// 响应业务数据
     /// </summary>
     [JsonPropertyName("data")]

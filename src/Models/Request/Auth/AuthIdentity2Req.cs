@@ -1,0 +1,28 @@
+using System.Text.Json.Serialization;
+
+namespace Garvedex.AiShop.EContract.FangXinQian.Models.Request.Auth
+{
+    /// <summary>
+    /// 身份证二要素鉴权 请求
+    /// </summary>
+    public class AuthIdentity2Req
+    {
+        /// <summary>
+        /// 订单流水号
+        /// </summary>
+        [JsonPropertyName("outTradeNo")]
+        public string? OutTradeNo { get; set; }
+
+        /// <summary>
+        /// 姓名
+        /// </summary>
+        [JsonPropertyName("name")]
+        public string Name { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 身份证号码
+        /// </summary>
+        [JsonPropertyName("idNo")]
+        public string IdNo { get; set; } = string.Empty;
+    }
+}
