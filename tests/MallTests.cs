@@ -72,15 +72,15 @@ public class MallTests
             authType = 3, enterpriseName = "某公司", creditCode = HostFixture.CreditCode,
             bankAccountName = "某公司", bankName = "某银行", bankAccountNo = "1234567890"
         }, user);
-        // BankAccount is sent as a three-element check, which needs the legal person.
+        // BankAccount is sent as a three-element check: no legal person ID and no bank account needed.
         var asCompany3 = await _host.PostAsync("api/mall/fxq/auth/company", new
         {
-            authType = 4, enterpriseName = "某公司", creditCode = HostFixture.CreditCode
+            authType = 4, enterpriseName = "某公司", creditCode = HostFixture.CreditCode, legalPersonName = "李四"
         }, user);
 
         Assert.True((bool)company4!["success"]);
         Assert.True((bool)bankPayment!["success"]);
-        Assert.Equal(2, (int)asCompany3!["status"]);
+        Assert.True((bool)asCompany3!["success"]);
         var records = await _host.Service<IRepository<FxqEnterpriseAuthRecord, Guid>>().GetListAsync(r => r.UserId == user);
         Assert.Equal(3, records.Count);
         Assert.Empty(await _host.Service<IRepository<FxqUserSignMain, Guid>>().GetListAsync(m => m.UserId == user));
