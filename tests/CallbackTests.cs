@@ -55,6 +55,23 @@ public class CallbackTests
         Assert.Empty(await HandleAsync(CallbackType.SignFlow, ids[1]));
     }
 
+    [Fact]
+    public async Task HandleAsync_WhenAnEventHandlerFails_AnswersAnErrorAndDoesNotMarkTheCallbackProcessed()
+    {
+        var handler = _host.Service<ICallbackHandler>();
+        var payload = new CallbackPayload
+        {
+            Provider = ProviderCode.FangXinQian, CallbackType = CallbackType.Auth,
+            RequestId = RecordingEventHandler.FailingRequestId, RawBody = "{}"
+        };
+
+        var first = await handler.HandleAsync(payload);
+        var retried = await handler.HandleAsync(payload);
+
+        Assert.Equal((false, 500), (first.Success, first.HttpStatusCode));
+        Assert.False(retried.Success);
+    }
+
     /// <summary>Runs ICallbackHandler.HandleAsync and returns the events that it published.</summary>
     private async Task<List<object>> HandleAsync(CallbackType type, string requestId)
     {
@@ -80,10 +97,10 @@ public class CallbackTests
         {
             Content = new StringContent(body, Encoding.UTF8, "application/json")
         };
-        request.Headers.Add("timestamp", "1700000000");
-        request.Headers.Add("nonce", "n1");
-        request.Headers.Add("sign", sign);
-        request.Headers.Add("x-request-id", requestId);
+        request.Headers.Add("Timestamp", "1700000000");
+        request.Headers.Add("Nonce", "n1");
+        request.Headers.Add("Sign", sign);
+        request.Headers.Add("X-Request-Id", requestId);
         var response = await new HttpClient().SendAsync(request);
         response.EnsureSuccessStatusCode();
         return await response.Content.ReadAsStringAsync();

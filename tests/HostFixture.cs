@@ -151,22 +151,14 @@ public class HostFixture : IAsyncLifetime
         using var document = UglyToad.PdfPig.PdfDocument.Open(pdf);
         return string.Concat(document.GetPages().Select(p => p.Text));
     }
-
-    /// <summary>Waits for work that the code leaves running after its reply.</summary>
-    public static async Task<T> EventuallyAsync<T>(Func<Task<T>> probe, Func<T, bool> done)
-    {
-        for (var i = 0; ; i++)
-        {
-            var value = await probe();
-            if (done(value) || i == 100) return value;
-            await Task.Delay(100);
-        }
-    }
 }
 
 public class RecordingEventHandler : ILocalEventHandler<AuthRealNameCompletedEvent>,
     ILocalEventHandler<ContractSignedEvent>, ILocalEventHandler<SignFlowExemptedEvent>
 {
+    /// <summary>The auth callback's request id whose event this handler fails on.</summary>
+    public const string FailingRequestId = "handler-fails";
+
     public List<object> Received { get; } = new();
 
     public Task HandleEventAsync(AuthRealNameCompletedEvent eventData) => Record(eventData);
@@ -177,6 +169,8 @@ public class RecordingEventHandler : ILocalEventHandler<AuthRealNameCompletedEve
 
     private Task Record(object eventData)
     {
+        if (eventData is AuthRealNameCompletedEvent { OutTradeNo: FailingRequestId })
+            throw new InvalidOperationException("The event handler failed.");
         lock (Received) Received.Add(eventData);
         return Task.CompletedTask;
     }

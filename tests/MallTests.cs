@@ -141,9 +141,7 @@ public class MallTests
         Assert.True((bool)signed!["success"]);
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString((await _host.DownloadAsync((string)signed["fileUrl"]))[..4]));
         var records = _host.Service<IRepository<FxqUserSignRecord, Guid>>();
-        var record = await HostFixture.EventuallyAsync(
-            () => records.GetAsync(Guid.Parse((string)signed["flowNo"])),
-            r => r.ContractSignContent != null && r.ContractSignResult != null);
+        var record = await records.GetAsync(Guid.Parse((string)signed["flowNo"]));
         Assert.Equal(1, record.ContractSignStatus);
         Assert.Contains("\"Success\":true", record.ContractSignResult);
         Assert.Equal($"{templateId}/signed_{record.Id:N}.pdf", record.ContractSignFileUrl);
@@ -180,12 +178,13 @@ public class MallTests
         var templateId = await _host.PdfTemplateAsync();
         var signed = await _host.PostAsync("api/mall/fxq/contract/sign", new { templateId, contractName = "租赁合同" }, user);
         var id = Guid.Parse((string)signed!["flowNo"]);
+        await _host.PostAsync("api/mall/fxq/contract/sign", new { templateId, contractName = "补充协议" }, user);
 
         var list = await _host.PostAsync("api/mall/fxq/contract/list", new { pageIndex = 1, pageSize = 10 }, user);
         var detail = await _host.PostAsync("api/mall/fxq/contract/detail", new { id }, user);
 
-        Assert.Equal(1, (int)list!["totalCount"]);
-        Assert.Equal("租赁合同", (string)list["items"]![0]!["contractSignName"]);
+        Assert.Equal(2, (int)list!["totalCount"]);
+        Assert.Equal(new[] { "租赁合同", "补充协议" }, list["items"]!.AsArray().Select(i => (string)i!["contractSignName"]).Order());
         Assert.Equal("租赁合同", (string)detail!["contractSignName"]);
         Assert.Equal(HttpStatusCode.NotFound, (await _host.FailAsync("api/mall/fxq/contract/detail", new { id }, Guid.NewGuid())).Status);
     }
@@ -201,6 +200,8 @@ public class MallTests
 
         Assert.Equal(1, (int)main!["authRealnameStatus"]);
         Assert.Equal(HostFixture.IdNo, (string)detail!["commonIdCardNo"]);
+        Assert.Equal(HttpStatusCode.NotFound,
+            (await _host.FailAsync("api/mall/fxq/auth/record/detail", new { id = authRecord.Id }, Guid.NewGuid())).Status);
         Assert.Equal(HttpStatusCode.Forbidden, (await _host.FailAsync("api/mall/fxq/sign/main/detail", null, Guid.NewGuid())).Status);
     }
 

@@ -53,8 +53,8 @@ public class PublicCallTests
         var signed = await flows.ExecuteSignAsync(new SignExecuteInput { FlowNo = flowNo, FileUrl = fileUrl });
         var status = await flows.QuerySignFlowStatusAsync(flowNo);
         var unknown = await flows.QuerySignFlowStatusAsync("no-such-flow");
-        var file = await flows.DownloadSignedContractAsync(signed.FileUrl);
-        await flows.RevokeSignFlowAsync(signed.FileUrl);
+        var file = await flows.DownloadSignedContractAsync(flowNo);
+        await flows.RevokeSignFlowAsync(flowNo);
         await flows.CompleteSignFlowAsync(flowNo);
 
         Assert.True(initiated.Success);
@@ -62,7 +62,7 @@ public class PublicCallTests
         Assert.NotNull(status.SignTime);
         Assert.Equal((ContractSignStatus.Created, "查询失败"), (unknown.Status, unknown.Message));
         Assert.Equal(await _host.DownloadAsync(fileUrl), file.FileBytes);
-        await Assert.ThrowsAsync<FangXinQianApiException>(() => flows.RevokeSignFlowAsync(signed.FileUrl));
+        await Assert.ThrowsAsync<FangXinQianApiException>(() => flows.RevokeSignFlowAsync(flowNo));
         await Assert.ThrowsAsync<FangXinQianApiException>(() =>
             flows.ExecuteSignAsync(new SignExecuteInput { FlowNo = flowNo, FileUrl = "http://127.0.0.1/none.pdf" }));
     }

@@ -24,9 +24,8 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
         public Task<CallbackHandleResult> HandleAsync(CallbackPayload payload,
             CancellationToken cancellationToken = default)
         {
-            // Processing is synchronous; the result is wrapped in a completed task and the
-            // cancellation token is not used.
-            return Task.FromResult(_processor.ProcessCallback(payload));
+            // The cancellation token is not used.
+            return _processor.ProcessCallbackAsync(payload);
         }
 
         public bool VerifySignature(CallbackPayload payload, string signature)

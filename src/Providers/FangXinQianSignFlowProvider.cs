@@ -130,8 +130,9 @@ public class FangXinQianSignFlowProvider : ISignFlowProvider
 
     public async Task<ContractFile> DownloadSignedContractAsync(string flowNo, CancellationToken cancellationToken = default)
     {
-        // flowNo is used directly as the download URL, and also as the base of the file name.
-        var contentBytes = await _httpService.GetBytesAsync(flowNo, 15000, cancellationToken);
+        // The signed file's URL comes from the flow status; flowNo is the base of the file name.
+        var fileUrl = (await QuerySignFlowStatusAsync(flowNo, cancellationToken)).FileUrl;
+        var contentBytes = await _httpService.GetBytesAsync(fileUrl, 15000, cancellationToken);
         return new ContractFile
         {
             FileName = flowNo + ".pdf",
@@ -143,10 +144,10 @@ public class FangXinQianSignFlowProvider : ISignFlowProvider
 
     public async Task RevokeSignFlowAsync(string flowNo, CancellationToken cancellationToken = default)
     {
-        // flowNo is passed as the file URL to remove.
+        // The signed file's URL to remove comes from the flow status.
         var request = new AuxiliaryContractFileRemoveReq
         {
-            FileUrl = flowNo
+            FileUrl = (await QuerySignFlowStatusAsync(flowNo, cancellationToken)).FileUrl
         };
 
         await _apiClient.ContractPostAsync<object>("/contract/v1/file/remove", request, cancellationToken);

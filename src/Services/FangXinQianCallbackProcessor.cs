@@ -26,7 +26,7 @@ public class FangXinQianCallbackProcessor
         _logger = logger;
     }
 
-    public CallbackHandleResult ProcessCallback(CallbackPayload payload)
+    public async Task<CallbackHandleResult> ProcessCallbackAsync(CallbackPayload payload)
     {
         try
         {
@@ -45,7 +45,7 @@ public class FangXinQianCallbackProcessor
             switch (payload.CallbackType)
             {
                 case CallbackType.Auth:
-                    _localEventBus.PublishAsync(new AuthRealNameCompletedEvent
+                    await _localEventBus.PublishAsync(new AuthRealNameCompletedEvent
                     {
                         TenantId = null,
                         UserId = Guid.Empty,
@@ -56,7 +56,7 @@ public class FangXinQianCallbackProcessor
                     break;
 
                 case CallbackType.SignFlow:
-                    _localEventBus.PublishAsync(new ContractSignedEvent
+                    await _localEventBus.PublishAsync(new ContractSignedEvent
                     {
                         TenantId = null,
                         UserId = Guid.Empty,
@@ -67,7 +67,7 @@ public class FangXinQianCallbackProcessor
                     break;
 
                 case CallbackType.SignFlowExempted:
-                    _localEventBus.PublishAsync(new SignFlowExemptedEvent
+                    await _localEventBus.PublishAsync(new SignFlowExemptedEvent
                     {
                         TenantId = null,
                         UserId = Guid.Empty,

@@ -121,10 +121,11 @@ public class FangXinQianSignOrchestrator : ITransientDependency
     /// </summary>
     public async Task<FxqUserSignRecord> EnsureSignRecordAsync(Guid signMainId, Guid userId, Guid? tenantId)
     {
-        // The lookup is by main record and tenant only, so any earlier record for this main record
-        // is returned whatever contract it was used for.
+        // Only a record of this main record and tenant that is still pending (not yet used for a
+        // contract) is returned, so a signed contract's record is never reused.
         var existing = (await _signRecordRepo.GetQueryableAsync())
-            .FirstOrDefault(r => r.SignMainId == signMainId && r.TenantId == tenantId);
+            .FirstOrDefault(r => r.SignMainId == signMainId && r.TenantId == tenantId
+                                 && r.ContractSignStatus == (int)AuthStatus.Pending);
         if (existing != null)
             return existing;
 
@@ -442,8 +443,7 @@ public class FangXinQianSignOrchestrator : ITransientDependency
             throw new BusinessException("EContract:005", "请先完成意愿认证");
         }
 
-        // At most one sign record is reused per main record and tenant. A second contract for the
-        // same user overwrites this record's name, template and status.
+        // The pending sign record is reused; a second contract for the same user gets a new one.
         var signRecord = await EnsureSignRecordAsync(mainRecord.Id, userId, tenantId);
         signRecord.ContractSignName = contractName;
         signRecord.ContractSignTemplateId = templateId;
@@ -451,19 +451,30 @@ public class FangXinQianSignOrchestrator : ITransientDependency
         signRecord.ContractSignStatus = (int)AuthStatus.Processing;
         await _signRecordRepo.UpdateAsync(signRecord);
 
-        var input = new SignExecuteInput
+        SignResult result;
+        try
         {
-            TenantId = tenantId,
-            FlowNo = signRecord.Id.ToString("N"),
-            FileUrl = await ResolveSignFileUrlAsync(templateId),
-            SignImage = signImage,
-            IpAddress = clientIp
-        };
+            var input = new SignExecuteInput
+            {
+                TenantId = tenantId,
+                FlowNo = signRecord.Id.ToString("N"),
+                FileUrl = await ResolveSignFileUrlAsync(templateId),
+                SignImage = signImage,
+                IpAddress = clientIp
+            };
 
-        var result = await _signFlowProvider.ExecuteSignAsync(input, ct);
+            result = await _signFlowProvider.ExecuteSignAsync(input, ct);
+        }
+        catch (Exception ex)
+        {
+            // A failed template lookup or provider call moves the record from Processing to Failed.
+            signRecord.ContractSignStatus = (int)AuthStatus.Failed;
+            signRecord.ContractSignFailReason = ex.Message;
+            await _signRecordRepo.UpdateAsync(signRecord);
+            throw;
+        }
 
-        // Only Success or Failed is stored. The Processing value set above is always replaced once
-        // the provider returns.
+        // Only Success or Failed is stored. The Processing value set above is always replaced.
         signRecord.ContractSignStatus = (int)(result.Success ? AuthStatus.Success : AuthStatus.Failed);
         signRecord.ContractSignFileUrl = result.FileUrl;
         signRecord.ContractSignCompleteTime = result.SignTime;
@@ -476,16 +487,14 @@ public class FangXinQianSignOrchestrator : ITransientDependency
         mainRecord.ContractSignCompleteTime = result.SignTime;
         await _signMainRepo.UpdateAsync(mainRecord);
 
-        // Both tasks are started without being awaited. Each catches and logs its own exceptions,
-        // so the caller gets its result before evidence or PDF work finishes. They share
-        // signRecord with each other. The token passed to synthesis is the caller's token and may
-        // be cancelled after this method returns.
+        // Both tasks run one after the other before the caller gets its result, as both update
+        // signRecord. Each catches and logs its own exceptions.
         if (result.Success)
         {
-            // 保存电子证据（非阻塞：失败不影响签署主流程）
-            _ = TrySaveEvidenceAsync(signRecord, mainRecord, tenantId);
-            // 合成已签署 PDF（非阻塞：失败不影响签署主流程）
-            _ = TrySynthesizePdfAsync(signRecord, mainRecord, tenantId, ct);
+            // 保存电子证据（失败不影响签署主流程）
+            await TrySaveEvidenceAsync(signRecord, mainRecord, tenantId);
+            // 合成已签署 PDF（失败不影响签署主流程）
+            await TrySynthesizePdfAsync(signRecord, mainRecord, tenantId, ct);
         }
 
         return result;
@@ -545,7 +554,7 @@ public class FangXinQianSignOrchestrator : ITransientDependency
     // ========================================================================
 
     /// <summary>
-    /// 保存签署完成后的电子证据（非阻塞：失败不影响签署主流程）
+    /// 保存签署完成后的电子证据（失败不影响签署主流程）
     /// </summary>
     private async Task TrySaveEvidenceAsync(FxqUserSignRecord signRecord, FxqUserSignMain mainRecord, Guid? tenantId)
     {
@@ -575,7 +584,7 @@ public class FangXinQianSignOrchestrator : ITransientDependency
     }
 
     /// <summary>
-    /// 使用印章图片合成已签署 PDF（非阻塞：失败不影响签署主流程）
+    /// 使用印章图片合成已签署 PDF（失败不影响签署主流程）
     /// </summary>
     private async Task TrySynthesizePdfAsync(FxqUserSignRecord signRecord, FxqUserSignMain mainRecord, Guid? tenantId, CancellationToken ct)
     {
@@ -686,8 +695,8 @@ public class FangXinQianSignOrchestrator : ITransientDependency
         if (!templateId.HasValue)
             return string.Empty;
 
-        // GetAsync throws if the template Id does not exist, which aborts signing after the record
-        // was already set to Processing.
+        // GetAsync throws if the template Id does not exist, which aborts signing; the caller then
+        // marks the record Failed.
         var template = await _templateRepo.GetAsync(templateId.Value);
         return template.FileUrl;
     }

@@ -10,6 +10,9 @@ namespace Volo.Abp.Domain.Entities.Auditing
         public virtual TKey Id { get; set; }
 
         public virtual DateTime CreationTime { get; set; }
+
+        /// <summary>The soft-delete flag (this stand-in has no soft-delete filter).</summary>
+        public virtual bool IsDeleted { get; set; }
     }
 }
 

@@ -79,7 +79,7 @@ public class FxqUserSignMain : FullAuditedAggregateRoot<Guid>, IMultiTenant
     /// <summary>操作豁免时间</summary>
     public DateTime? OpExemptTime { get; set; }
     /// <summary>是否删除</summary>
-    public bool IsDeleted { get; set; }
+    public override bool IsDeleted { get; set; }
 
     /// <summary>
     /// Filled by EF Core through the SignMainId key; the empty list means a freshly created main

@@ -253,7 +253,11 @@ public class FangXinQianMallController : AbpController
     [HttpPost("auth/record/detail")]
     public async Task<MallAuthRecordDto> AuthRecordDetailAsync(IdGuidInput input)
     {
-        var record = await _userAuthRepo.GetAsync(input.Id);
+        var userId = CurrentUser.Id ?? throw new UserFriendlyException("未登录", logLevel: Microsoft.Extensions.Logging.LogLevel.Warning);
+
+        var record = (await _userAuthRepo.GetQueryableAsync())
+            .FirstOrDefault(r => r.Id == input.Id && r.UserId == userId && r.TenantId == CurrentTenant.Id)
+            ?? throw new Volo.Abp.Domain.Entities.EntityNotFoundException(typeof(Domain.Entities.FxqUserAuthRecord), input.Id);
         return new MallAuthRecordDto
         {
             Id = record.Id,
