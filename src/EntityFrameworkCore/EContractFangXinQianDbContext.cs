@@ -35,7 +35,7 @@ public class EContractFangXinQianEntityFrameworkCoreModule : AbpModule
 /// <summary>
 /// EContractFangXinQian 数据库上下文
 /// </summary>
-[ConnectionStringName("Default")]
+[ConnectionStringName(EContractFxqDbProperties.ConnectionStringName)]
 public class EContractFxqDbContext : AbpDbContext<EContractFxqDbContext>, IEContractFxqDbContext
 {
     /// <summary>

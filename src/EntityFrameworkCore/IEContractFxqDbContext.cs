@@ -9,7 +9,7 @@ namespace Garvedex.AiShop.EContract.FangXinQian.EntityFrameworkCore;
 /// Resolves the "Default" connection string, so these tables share the host application's database
 /// unless that name is remapped.
 /// </summary>
-[ConnectionStringName("Default")]
+[ConnectionStringName(EContractFxqDbProperties.ConnectionStringName)]
 public interface IEContractFxqDbContext : IEfCoreDbContext
 {
     /// <summary>

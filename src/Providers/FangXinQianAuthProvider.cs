@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Models;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Providers;
 using Garvedex.AiShop.EContract.Abstractions.Enums;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Request.Auth;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Response;
 using Garvedex.AiShop.EContract.FangXinQian.Services;
@@ -83,12 +84,12 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
             // other sends a body to the wrong endpoint.
             var path = input.AuthType switch
             {
-                PersonalAuthType.Identity2 => "/identity/v1/2",
-                PersonalAuthType.Identity3 => "/identity/v1/3",
-                PersonalAuthType.AuthBankCard3 => "/bank_card/v1/3",
-                PersonalAuthType.AuthBankCard4 => "/bank_card/v1/4",
-                PersonalAuthType.PassportNew => "/passport/v1/2",
-                _ => "/identity/v1/3",
+                PersonalAuthType.Identity2 => FangXinQianEndpointConsts.Auth.Identity2,
+                PersonalAuthType.Identity3 => FangXinQianEndpointConsts.Auth.Identity3,
+                PersonalAuthType.AuthBankCard3 => FangXinQianEndpointConsts.Auth.BankCard3,
+                PersonalAuthType.AuthBankCard4 => FangXinQianEndpointConsts.Auth.BankCard4,
+                PersonalAuthType.PassportNew => FangXinQianEndpointConsts.Auth.Passport2,
+                _ => FangXinQianEndpointConsts.Auth.Identity3,
             };
 
             var result = await _apiClient.AuthPostAsync<FangXinQianAuthResponseData>(path, request, cancellationToken);
@@ -132,9 +133,9 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
             // a Company3 check.
             var path = input.AuthType switch
             {
-                EnterpriseAuthType.Company4 => "/company/v1/4",
-                EnterpriseAuthType.CompanyPubBankPayment => "/pub_bank/v1/payment",
-                _ => "/company/v1/3",
+                EnterpriseAuthType.Company4 => FangXinQianEndpointConsts.Auth.Company4,
+                EnterpriseAuthType.CompanyPubBankPayment => FangXinQianEndpointConsts.Auth.CompanyPubBankPayment,
+                _ => FangXinQianEndpointConsts.Auth.Company3,
             };
 
             var result = await _apiClient.AuthPostAsync<FangXinQianAuthResponseData>(path, request, cancellationToken);
@@ -150,7 +151,7 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
             // The outTradeNo passed in is sent as OrderId to the face H5 result endpoint, so it
             // has to be the orderId from the face flow.
             var request = new AuthWillingFaceH5ResultReq { OrderId = outTradeNo };
-            var result = await _apiClient.AuthPostAsync<FangXinQianAuthResponseData>("/face/v1/h5/result", request, cancellationToken);
+            var result = await _apiClient.AuthPostAsync<FangXinQianAuthResponseData>(FangXinQianEndpointConsts.Auth.WillingFaceH5Result, request, cancellationToken);
             return MapAuthResult(result);
         }
 

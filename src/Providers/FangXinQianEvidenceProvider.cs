@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Models;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Providers;
 using Garvedex.AiShop.EContract.Abstractions.Enums;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Request.Contract;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Response;
 using Garvedex.AiShop.EContract.FangXinQian.Services;
@@ -42,7 +43,7 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
             try
             {
                 var result = await _apiClient.ContractPostAsync<ContractEvidenceFullRes>(
-                    "/evidence/v1/full", request, cancellationToken);
+                    FangXinQianEndpointConsts.Contract.EvidenceFull, request, cancellationToken);
 
                 // A null response still counts as success; CertId then becomes an empty string,
                 // and the hash and transaction id stay null.
@@ -71,7 +72,7 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
             try
             {
                 var result = await _apiClient.ContractPostAsync<ContractEvidenceLetterRes>(
-                    "/evidence/v1/letter", request, cancellationToken);
+                    FangXinQianEndpointConsts.Contract.EvidenceLetter, request, cancellationToken);
 
                 // CertId is echoed from the input, not read from the response; CertUrl may be null
                 // even when Success is true.
@@ -100,7 +101,7 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Providers
             {
                 // Response: string (certUrl)
                 var certUrl = await _apiClient.ContractPostAsync<string>(
-                    "/evidence/v1/full/fetch", request, cancellationToken);
+                    FangXinQianEndpointConsts.Contract.EvidenceFullFetch, request, cancellationToken);
 
                 return new EvidenceResult
                 {

@@ -2,6 +2,7 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Models;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Providers;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Garvedex.AiShop.EContract.FangXinQian.Domain.Entities;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Request.Contract;
 using Volo.Abp.Domain.Repositories;
@@ -56,7 +57,7 @@ public class FangXinQianSealProvider : ISealProvider
         string sealUrl;
         try
         {
-            var response = await _apiClient.ContractPostAsync<string>("/seal/v1/personal", request, cancellationToken);
+            var response = await _apiClient.ContractPostAsync<string>(FangXinQianEndpointConsts.Contract.SealPersonal, request, cancellationToken);
             // A null response becomes an empty URL, which skips the image download below but still
             // saves a record.
             sealUrl = response ?? string.Empty;
@@ -131,7 +132,7 @@ public class FangXinQianSealProvider : ISealProvider
         string sealUrl;
         try
         {
-            var response = await _apiClient.ContractPostAsync<string>("/seal/v1/company", request, cancellationToken);
+            var response = await _apiClient.ContractPostAsync<string>(FangXinQianEndpointConsts.Contract.SealCompany, request, cancellationToken);
             sealUrl = response ?? string.Empty;
         }
         catch (Exception ex)

@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Models;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Providers;
 using Garvedex.AiShop.EContract.Abstractions.Enums;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Request.Contract;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Response;
 using Garvedex.AiShop.EContract.FangXinQian.Services;
@@ -50,7 +51,7 @@ public class FangXinQianSignFlowProvider : ISignFlowProvider
 
         // The response is discarded, and any exception from the call propagates rather than
         // becoming a failure result.
-        _ = await _apiClient.ContractPostAsync<string>("/contract/v1/port/sign", request, cancellationToken);
+        _ = await _apiClient.ContractPostAsync<string>(FangXinQianEndpointConsts.Contract.ContractPortSign, request, cancellationToken);
 
         // No sign URLs are produced; FlowNo is just the caller's OutTradeNo.
         return new SignFlowResult
@@ -83,7 +84,7 @@ public class FangXinQianSignFlowProvider : ISignFlowProvider
         };
 
         // The returned string is treated as the signed file's URL; null becomes empty.
-        var response = await _apiClient.ContractPostAsync<string>("/contract/v1/port/sign", request, cancellationToken);
+        var response = await _apiClient.ContractPostAsync<string>(FangXinQianEndpointConsts.Contract.ContractPortSign, request, cancellationToken);
 
         return new SignResult
         {
@@ -106,7 +107,7 @@ public class FangXinQianSignFlowProvider : ISignFlowProvider
         try
         {
             var response = await _apiClient.ContractPostAsync<FangXinQianSignStatusResponseData>(
-                "/evidence/v1/full/fetch", request, cancellationToken);
+                FangXinQianEndpointConsts.Contract.EvidenceFullFetch, request, cancellationToken);
 
             return new SignFlowStatus
             {
@@ -150,7 +151,7 @@ public class FangXinQianSignFlowProvider : ISignFlowProvider
             FileUrl = (await QuerySignFlowStatusAsync(flowNo, cancellationToken)).FileUrl
         };
 
-        await _apiClient.ContractPostAsync<object>("/contract/v1/file/remove", request, cancellationToken);
+        await _apiClient.ContractPostAsync<object>(FangXinQianEndpointConsts.Contract.ContractFileRemove, request, cancellationToken);
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Models;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Providers;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Garvedex.AiShop.EContract.FangXinQian.Domain.Entities;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Request.Contract;
 using Garvedex.AiShop.EContract.FangXinQian.Services;
@@ -68,17 +69,17 @@ public class FangXinQianTemplateProvider : ITemplateProvider, ITransientDependen
         // the PDF endpoint.
         if (input.MetaType == 2)
         {
-            endpoint = "/template/v1/docx";
+            endpoint = FangXinQianEndpointConsts.Contract.TemplateDocx;
             payload = new AuxiliaryTemplateDocxReq { Base64 = base64 };
         }
         else if (input.MetaType == 3)
         {
-            endpoint = "/template/v1/img2Pdf";
+            endpoint = FangXinQianEndpointConsts.Contract.TemplateImg2Pdf;
             payload = new AuxiliaryTemplateImg2PdfReq { Base64 = base64 };
         }
         else
         {
-            endpoint = "/template/v1/pdf";
+            endpoint = FangXinQianEndpointConsts.Contract.TemplatePdf;
             payload = new AuxiliaryTemplatePdfReq { Base64 = base64 };
         }
 

@@ -1,6 +1,7 @@
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Models;
 using Garvedex.AiShop.EContract.Abstractions.Enums;
 using Garvedex.AiShop.EContract.Abstractions.Events;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using Volo.Abp.EventBus.Local;
@@ -91,7 +92,7 @@ public class FangXinQianCallbackProcessor
                 Success = false,
                 HttpStatusCode = 500,
                 Message = ex.Message,
-                ResponseContent = "success"
+                ResponseContent = FangXinQianResponseConsts.CallbackSuccess
             };
         }
     }
@@ -123,6 +124,6 @@ public class FangXinQianCallbackProcessor
         Success = true,
         HttpStatusCode = 200,
         Message = "OK",
-        ResponseContent = "success"
+        ResponseContent = FangXinQianResponseConsts.CallbackSuccess
     };
 }

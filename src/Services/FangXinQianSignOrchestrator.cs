@@ -7,6 +7,7 @@ using Volo.Abp.SettingManagement;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Models;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Providers;
 using Garvedex.AiShop.EContract.Abstractions.Enums;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Garvedex.AiShop.EContract.FangXinQian.Domain.Entities;
 using Garvedex.AiShop.EContract.FangXinQian.Domain.Enums;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Request.Auth;
@@ -265,7 +266,7 @@ public class FangXinQianSignOrchestrator : ITransientDependency
             if (intentType == (int)AuthType.Sms)
             {
                 var smsReq = new AuthWillingSmsSendReq { Mobile = mobile, OutTradeNo = outTradeNo };
-                await _apiClient.AuthPostAsync<AuthWillingSmsSendRes>("/sms/v1/send", smsReq);
+                await _apiClient.AuthPostAsync<AuthWillingSmsSendRes>(FangXinQianEndpointConsts.Auth.WillingSmsSend, smsReq);
 
                 return new IntentAuthResult
                 {
@@ -283,7 +284,7 @@ public class FangXinQianSignOrchestrator : ITransientDependency
                     ReturnUrl = returnUrl,
                     OutTradeNo = outTradeNo
                 };
-                var faceUrl = await _apiClient.AuthPostAsync<string>("/face/v1/h5", faceReq);
+                var faceUrl = await _apiClient.AuthPostAsync<string>(FangXinQianEndpointConsts.Auth.WillingFaceH5, faceReq);
 
                 return new IntentAuthResult
                 {
@@ -328,7 +329,7 @@ public class FangXinQianSignOrchestrator : ITransientDependency
         AuthStatus status;
         try
         {
-            var result = await _apiClient.AuthPostAsync<AuthWillingFaceH5ResultRes>("/face/v1/h5/result", req);
+            var result = await _apiClient.AuthPostAsync<AuthWillingFaceH5ResultRes>(FangXinQianEndpointConsts.Auth.WillingFaceH5Result, req);
             // Only Status == 1 counts as success. Any other value, or a null response, is treated
             // as Failed.
             status = result?.Status == 1 ? AuthStatus.Success : AuthStatus.Failed;

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Request;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Response;
 using Garvedex.AiShop.EContract.FangXinQian.Settings;
@@ -72,7 +73,7 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Services
         // Body: { "key": "<appKey>", "secret": "<appSecret>" }
         private async Task<string?> RefreshAsync(CancellationToken ct)
         {
-            _logger.LogDebug("Refreshing FXQ access token via {Url}", _options.AuthUrl + "/auth/v1/token");
+            _logger.LogDebug("Refreshing FXQ access token via {Url}", _options.AuthUrl + FangXinQianEndpointConsts.Auth.GetToken);
 
             var request = new FangXinQianTokenRequest
             {
@@ -80,7 +81,7 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Services
                 Secret = _options.AppSecret
             };
 
-            var path = _options.AuthUrl.TrimEnd('/') + "/auth/v1/token";
+            var path = _options.AuthUrl.TrimEnd('/') + FangXinQianEndpointConsts.Auth.GetToken;
             // TimeoutSeconds is turned into milliseconds for the HTTP call, e.g. 30 seconds gives
             // 30000.
             var timeoutMs = _options.TimeoutSeconds * 1000;

@@ -7,6 +7,7 @@ using Microsoft.Extensions.Logging;
 using Garvedex.AiShop.EContract.Abstractions.Enums;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Models;
 using Garvedex.AiShop.EContract.Abstractions.Contracts.Providers;
+using Garvedex.AiShop.EContract.FangXinQian.Constants;
 using Garvedex.AiShop.EContract.FangXinQian.Models.Callback;
 
 namespace Garvedex.AiShop.EContract.FangXinQian.HttpApi.Controllers;
@@ -110,7 +111,7 @@ public class FangXinQianCallbackController : ControllerBase
                 "FXQ callback SIGNATURE FAILED: path={Path}, type={Type}, requestId={RequestId}",
                 Request.Path, callbackType, payload.RequestId);
             // 签名失败仍返回 success，避免厂商重试风暴
-            return Content("success", "text/plain");
+            return Content(FangXinQianResponseConsts.CallbackSuccess, "text/plain");
         }
         _logger.LogInformation("FXQ callback signature verified: requestId={RequestId}", payload.RequestId);
 
