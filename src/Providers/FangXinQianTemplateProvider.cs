@@ -136,7 +136,7 @@ public class FangXinQianTemplateProvider : ITemplateProvider, ITransientDependen
     {
         // GetAsync throws when no template has this Id, so the updates below always run on an
         // existing entity.
-        var template = await _templateRepo.GetAsync(Guid.Parse(input.TemplateId.ToString()), true);
+        var template = await _templateRepo.GetAsync(input.TemplateId, true);
 
         // Null input fields keep the stored value, and an empty TemplateName is also ignored. A
         // field therefore can't be cleared through this method.

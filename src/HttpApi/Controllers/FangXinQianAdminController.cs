@@ -18,7 +18,7 @@ using Microsoft.Extensions.Logging;
 namespace Garvedex.AiShop.EContract.FangXinQian.HttpApi.Controllers;
 
 [Route("api/fxq")]
-[Microsoft.AspNetCore.Authorization.Authorize]
+[Authorize]
 public class FangXinQianAdminController : AbpController
 {
     private readonly ISettingManager _settingManager;
@@ -65,7 +65,7 @@ public class FangXinQianAdminController : AbpController
     };
 
     [HttpPost("config/save")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.ProviderConfig.Create")]
+    [Authorize("Platform.EContract.ProviderConfig.Create")]
     public async Task SaveConfigAsync(Dictionary<string, string> settings)
     {
         foreach (var kvp in settings)
@@ -84,7 +84,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("enterprise/save")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.ProviderConfig.Create")]
+    [Authorize("Platform.EContract.ProviderConfig.Create")]
     public async Task<FxqEnterpriseAuthRecord> SaveEnterpriseAsync(SaveEnterpriseInput input)
     {
         var authInput = new EnterpriseAuthInput
@@ -119,7 +119,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("enterprise/list")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.ProviderConfig.View")]
+    [Authorize("Platform.EContract.ProviderConfig.View")]
     public async Task<PagedResultDto<FxqEnterpriseAuthRecord>> GetEnterpriseListAsync(PagedInput input)
     {
         var queryable = await _enterpriseRepo.GetQueryableAsync();
@@ -133,7 +133,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("enterprise/detail")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.ProviderConfig.View")]
+    [Authorize("Platform.EContract.ProviderConfig.View")]
     public async Task<FxqEnterpriseAuthRecord?> GetEnterpriseDetailAsync(IdInput input)
     {
         // ABP's GetAsync throws when no row matches, so this returns an error rather than null
@@ -142,7 +142,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("enterprise/delete")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.ProviderConfig.Delete")]
+    [Authorize("Platform.EContract.ProviderConfig.Delete")]
     public async Task DeleteEnterpriseAsync(IdInput input)
     {
         await _enterpriseRepo.DeleteAsync(input.Id);
@@ -151,7 +151,7 @@ public class FangXinQianAdminController : AbpController
     // ==================== 印章管理 ====================
 
     [HttpPost("seal/save")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.ProviderConfig.Create")]
+    [Authorize("Platform.EContract.ProviderConfig.Create")]
     public async Task<SealResult> SaveSealAsync(SealCreateInput input)
     {
         // Only SealType 2 creates an enterprise seal. Every other value, including 0, creates a
@@ -162,7 +162,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("seal/list")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.ProviderConfig.View")]
+    [Authorize("Platform.EContract.ProviderConfig.View")]
     public async Task<SealListResult> GetSealListAsync(SealQueryInput input)
     {
         return await _sealProvider.GetListAsync(input);
@@ -171,42 +171,42 @@ public class FangXinQianAdminController : AbpController
     // ==================== 模板管理 ====================
 
     [HttpPost("template/upload")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Template.Create")]
+    [Authorize("Platform.EContract.Template.Create")]
     public async Task<TemplateResult> UploadTemplateAsync(TemplateCreateInput input)
     {
         return await _templateProvider.UploadAndCreateAsync(input);
     }
 
     [HttpPost("template/save")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Template.Update")]
+    [Authorize("Platform.EContract.Template.Update")]
     public async Task<TemplateResult> SaveTemplateAsync(TemplateSaveInput input)
     {
         return await _templateProvider.SaveDecorationAsync(input);
     }
 
     [HttpPost("template/preview")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Template.View")]
+    [Authorize("Platform.EContract.Template.View")]
     public async Task<byte[]> PreviewTemplateAsync(PreviewInput input)
     {
         return await _templateProvider.GeneratePreviewAsync(input.TemplateId, input.DecorationJson);
     }
 
     [HttpPost("template/list")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Template.View")]
+    [Authorize("Platform.EContract.Template.View")]
     public async Task<TemplateListResult> GetTemplateListAsync(TemplateQueryInput input)
     {
         return await _templateProvider.GetListAsync(input);
     }
 
     [HttpPost("template/detail")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Template.View")]
+    [Authorize("Platform.EContract.Template.View")]
     public async Task<TemplateDetailResult> GetTemplateDetailAsync(TemplateDetailInput input)
     {
         return await _templateProvider.GetDetailAsync(input.TemplateId);
     }
 
     [HttpPost("template/delete")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Template.Delete")]
+    [Authorize("Platform.EContract.Template.Delete")]
     public async Task<bool> DeleteTemplateAsync(TemplateDeleteInput input)
     {
         return await _templateProvider.DeleteAsync(input.TemplateId);
@@ -215,7 +215,7 @@ public class FangXinQianAdminController : AbpController
     // ==================== 签署流程配置 ====================
 
     [HttpPost("flow/save")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Sign.Create")]
+    [Authorize("Platform.EContract.Sign.Create")]
     public async Task SaveFlowConfigAsync(Dictionary<string, string> settings)
     {
         foreach (var kvp in settings)
@@ -229,7 +229,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("flow/list")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Sign.View")]
+    [Authorize("Platform.EContract.Sign.View")]
     public async Task<Dictionary<string, string>> GetFlowConfigListAsync()
     {
         // When a setting is unset, a fixed default string is returned in its place, so the caller
@@ -252,7 +252,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("record/list")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Sign.View")]
+    [Authorize("Platform.EContract.Sign.View")]
     public async Task<SignRecordListResult> GetRecordListAsync(SignRecordQueryInput input)
     {
         var queryable = await _signMainRepo.GetQueryableAsync();
@@ -291,7 +291,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("record/exempt")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Sign.Create")]
+    [Authorize("Platform.EContract.Sign.Create")]
     public async Task ExemptRecordAsync(ExemptInput input)
     {
         var main = await _signMainRepo.GetAsync(input.SignMainId);
@@ -333,7 +333,7 @@ public class FangXinQianAdminController : AbpController
     }
 
     [HttpPost("record/delete")]
-    [Microsoft.AspNetCore.Authorization.Authorize("Platform.EContract.Sign.Revoke")]
+    [Authorize("Platform.EContract.Sign.Revoke")]
     public async Task DeleteRecordAsync(DeleteRecordInput input)
     {
         // ABP's GetAsync throws when the id is unknown. The lookup comes first so that an unknown

@@ -51,7 +51,7 @@ public class FangXinQianMallController : AbpController
         var mainRecord = await _orchestrator.EnsureSignMainAsync(userId, tenantId);
         await _orchestrator.EnsureSignRecordAsync(mainRecord.Id, userId, tenantId);
 
-        var result = new SignInitResult
+        return new SignInitResult
         {
             SignMainId = mainRecord.Id,
             AuthRealnameStatus = mainRecord.AuthRealnameStatus,
@@ -60,8 +60,6 @@ public class FangXinQianMallController : AbpController
             ForceRealName = await GetSettingBoolAsync("EContract.SignFlow.ForceRealName", true),
             ForceSignContract = await GetSettingBoolAsync("EContract.SignFlow.ForceSignContract", false),
         };
-
-        return result;
     }
 
     /// <summary>
@@ -97,15 +95,13 @@ public class FangXinQianMallController : AbpController
     {
         var userId = CurrentUser.Id ?? throw new UserFriendlyException("未登录", logLevel: Microsoft.Extensions.Logging.LogLevel.Warning);
 
-        var result = await _orchestrator.IntentAuthAsync(
+        return await _orchestrator.IntentAuthAsync(
             userId,
             CurrentTenant.Id,
             input.Mobile ?? string.Empty,
             input.Name,
             input.IdNo,
             input.ReturnUrl);
-
-        return result;
     }
 
     /// <summary>
@@ -144,15 +140,13 @@ public class FangXinQianMallController : AbpController
     {
         var userId = CurrentUser.Id ?? throw new UserFriendlyException("未登录", logLevel: Microsoft.Extensions.Logging.LogLevel.Warning);
 
-        var result = await _orchestrator.ExecuteFullSignFlowAsync(
+        return await _orchestrator.ExecuteFullSignFlowAsync(
             userId,
             CurrentTenant.Id,
             input.ContractName,
             input.TemplateId,
             input.SignImage,
             clientIp: HttpContext.Connection.RemoteIpAddress?.ToString());
-
-        return result;
     }
 
     /// <summary>
@@ -277,7 +271,7 @@ public class FangXinQianMallController : AbpController
     [HttpPost("flow/config/detail")]
     public async Task<Dictionary<string, string?>> FlowConfigDetailAsync()
     {
-        var result = new Dictionary<string, string?>
+        return new Dictionary<string, string?>
         {
             ["TemplateId"] = await _settingManager.GetOrNullGlobalAsync("EContract.SignFlow.TemplateId"),
             ["PersonalAuthType"] = await _settingManager.GetOrNullGlobalAsync("EContract.SignFlow.PersonalAuthType") ?? "2",
@@ -291,7 +285,6 @@ public class FangXinQianMallController : AbpController
             ["MaxRetryTimes"] = await _settingManager.GetOrNullGlobalAsync("EContract.SignFlow.MaxRetryTimes") ?? "3",
             ["RetryCooldownMin"] = await _settingManager.GetOrNullGlobalAsync("EContract.SignFlow.RetryCooldownMin") ?? "60",
         };
-        return result;
     }
 
     private async Task<bool> GetSettingBoolAsync(string key, bool defaultValue)
