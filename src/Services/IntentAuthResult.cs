@@ -1,7 +1,7 @@
 namespace Garvedex.AiShop.EContract.FangXinQian.Services
 {
     /// <summary>
-    /// IntentAuthService 吐出的两步返回值（落给前端的就是这两个字段）。
+    /// <see cref="FangXinQianSignOrchestrator.IntentAuthAsync"/> 吐出的两步返回值（落给前端的就是这两个字段）。
     /// </summary>
     public class IntentAuthResult
     {

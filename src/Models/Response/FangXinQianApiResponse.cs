@@ -9,7 +9,7 @@ namespace Garvedex.AiShop.EContract.FangXinQian.Models.Response;
 public class FangXinQianApiResponse<TData>
 {
     /// <summary>
-    /// 调用状态码，200表示成功
+    /// 调用状态码，10000表示成功
     /// </summary>
     [JsonPropertyName("code")]
     public int Code { get; set; }
