@@ -21,8 +21,8 @@ public class FangXinQianSignatureHelper
     public string ComputeSignature(object requestBody, string token, string nonce)
     {
         var paramString = BuildParamString(requestBody);
-        var step1 = paramString + "||token=" + token + "||nonce=" + nonce;
-        var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(step1));
+        var signSource = paramString + "||token=" + token + "||nonce=" + nonce;
+        var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(signSource));
         var sha1Bytes = SHA1.HashData(Encoding.UTF8.GetBytes(base64));
         return BitConverter.ToString(MD5.HashData(sha1Bytes))
             .Replace("-", "")
