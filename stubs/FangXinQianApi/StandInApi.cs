@@ -21,7 +21,6 @@ public class StandInApi
     private readonly string _appSecret;
     private readonly ConcurrentDictionary<string, bool> _tokens = new();
     private readonly ConcurrentDictionary<string, (byte[] Bytes, string ContentType)> _files = new();
-    private readonly ConcurrentDictionary<string, string> _smsOrders = new();
     private readonly ConcurrentDictionary<string, bool> _faceOrders = new();
     private readonly ConcurrentDictionary<string, (DateTime SignTime, string FileUrl)> _flows = new();
     private readonly ConcurrentDictionary<string, (string Hash, string CertUrl)> _certificates = new();
@@ -108,8 +107,8 @@ public class StandInApi
                 .Where(p => !string.IsNullOrEmpty(p.Value))
                 .OrderBy(p => p.Name, StringComparer.Ordinal)
                 .Select(p => p.Name + "=" + p.Value);
-        var step1 = string.Join("||", pairs) + "||token=" + token + "||nonce=" + nonce;
-        var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(step1));
+        var signSource = string.Join("||", pairs) + "||token=" + token + "||nonce=" + nonce;
+        var base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(signSource));
         return Convert.ToHexStringLower(MD5.HashData(SHA1.HashData(Encoding.UTF8.GetBytes(base64))));
     }
 
@@ -124,9 +123,7 @@ public class StandInApi
     private IResult SendSms(JsonElement body)
     {
         if (!Mobile(Str(body, "mobile"))) return Fail(40201, "手机号格式错误");
-        var orderId = Guid.NewGuid().ToString("N");
-        _smsOrders[orderId] = Str(body, "outTradeNo");
-        return Ok(new { orderId, outTradeNo = Str(body, "outTradeNo") });
+        return Ok(new { orderId = Guid.NewGuid().ToString("N"), outTradeNo = Str(body, "outTradeNo") });
     }
 
     private IResult StartFace(JsonElement body, string baseUrl)
